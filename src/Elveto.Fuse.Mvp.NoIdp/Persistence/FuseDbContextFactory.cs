@@ -17,8 +17,13 @@ public sealed class FuseDbContextFactory : IDesignTimeDbContextFactory<FuseDbCon
             "Server",
             "Host",
             "wwwroot"));
-        var configuration = new ConfigurationBuilder()
-            .SetBasePath(basePath)
+        var builder = new ConfigurationBuilder();
+        if (Directory.Exists(basePath))
+        {
+            builder.SetBasePath(basePath);
+        }
+
+        var configuration = builder
             .AddJsonFile("appsettings.json", optional: true)
             .AddJsonFile("appsettings.Development.json", optional: true)
             .AddEnvironmentVariables()

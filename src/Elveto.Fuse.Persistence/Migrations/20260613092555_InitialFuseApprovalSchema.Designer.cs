@@ -10,6 +10,8 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 namespace Elveto.Fuse.Persistence.Migrations
 {
+    [DbContext(typeof(FuseDbContext))]
+    [Migration("20260613092555_InitialFuseApprovalSchema")]
     partial class InitialFuseApprovalSchema
     {
         /// <inheritdoc />

@@ -1,6 +1,5 @@
 using System;
 using Elveto.Fuse.Persistence.Approvals;
-using Elveto.Fuse.Persistence.Databases.Contexts;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;

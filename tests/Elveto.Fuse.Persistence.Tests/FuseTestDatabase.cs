@@ -1,0 +1,33 @@
+using Elveto.Fuse.Persistence;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+
+namespace Elveto.Fuse.Persistence.Tests;
+
+/// <summary>
+/// Points each test at its own database on the PostgreSQL server named by FUSE_DATABASE_CONNECTION_STRING.
+/// </summary>
+internal static class FuseTestDatabase
+{
+    public static string ConnectionString(string database)
+    {
+        var server = Environment.GetEnvironmentVariable("FUSE_DATABASE_CONNECTION_STRING")
+            ?? throw new InvalidOperationException("Set FUSE_DATABASE_CONNECTION_STRING to a PostgreSQL server; bash .ci/run starts one.");
+        return new NpgsqlConnectionStringBuilder(server) { Database = database }.ConnectionString;
+    }
+
+    public static ServiceProvider CreateServices(string connectionString, string? encryptionKeyBase64 = null)
+    {
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["ConnectionStrings:PostgreSql"] = connectionString,
+                ["Fuse:ElvetoSecrets:EncryptionKeyBase64"] = encryptionKeyBase64
+            })
+            .Build();
+        return new ServiceCollection()
+            .AddFusePersistence(configuration)
+            .BuildServiceProvider();
+    }
+}
