@@ -21,7 +21,7 @@ public static class ServiceCollectionExtensions
             ?? Environment.GetEnvironmentVariable("FUSE_DATABASE_CONNECTION_STRING")
             ?? "Host=localhost;Port=5432;Database=elveto_local;Username=localuser;Password=password";
 
-        services.AddDbContext<FuseDbContext>(options => options.UseNpgsql(connectionString, ConfigureFuseNpgsql));
+        services.AddDbContext<FuseDbContext>(options => options.UseNpgsql(connectionString, ConfigureFuseNpgsql), optionsLifetime: ServiceLifetime.Singleton);
         services.AddDbContextFactory<FuseDbContext>(options => options.UseNpgsql(connectionString, ConfigureFuseNpgsql));
         services.AddScoped<IFuseApprovalRepository, EntityFrameworkFuseApprovalRepository>();
         services.AddScoped<IElvetoSecretsCatalog, EntityFrameworkElvetoSecretsCatalog>();

@@ -18,16 +18,15 @@ internal static class FuseTestDatabase
     }
 
     public static ServiceProvider CreateServices(string connectionString, string? encryptionKeyBase64 = null)
-    {
-        var configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["ConnectionStrings:PostgreSql"] = connectionString,
-                ["Fuse:ElvetoSecrets:EncryptionKeyBase64"] = encryptionKeyBase64
-            })
-            .Build();
-        return new ServiceCollection()
-            .AddFusePersistence(configuration)
-            .BuildServiceProvider();
-    }
+        => CreateServices(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:PostgreSql"] = connectionString,
+            ["Fuse:ElvetoSecrets:EncryptionKeyBase64"] = encryptionKeyBase64
+        });
+
+    /// <summary>Joins the services as a host does, with the validation the generic host turns on in Development.</summary>
+    public static ServiceProvider CreateServices(Dictionary<string, string?> settings)
+        => new ServiceCollection()
+            .AddFusePersistence(new ConfigurationBuilder().AddInMemoryCollection(settings).Build())
+            .BuildServiceProvider(new ServiceProviderOptions { ValidateScopes = true, ValidateOnBuild = true });
 }

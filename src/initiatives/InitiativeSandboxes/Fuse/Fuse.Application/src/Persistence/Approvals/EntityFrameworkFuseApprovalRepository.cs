@@ -243,9 +243,9 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
                 binding => binding.ProviderRegistrationUid,
                 (provider, binding) => new { provider, binding })
             .Where(row => row.binding.TenantUid == tenantUid && row.provider.Enabled)
-            .OrderByDescending(row => row.provider.CreatedUtc)
             .Select(row => row.provider)
             .Distinct()
+            .OrderByDescending(row => row.CreatedUtc)
             .Take(take)
             .ToArrayAsync(cancellationToken)
             .ConfigureAwait(false);
