@@ -1,4 +1,5 @@
 using Elveto.Fuse.Persistence;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
@@ -10,6 +11,19 @@ namespace Elveto.Fuse.Persistence.Tests;
 /// </summary>
 internal static class FuseTestDatabase
 {
+    private static readonly Lazy<string> Migrated = new(() =>
+    {
+        var connectionString = ConnectionString($"fuse_tests_{Guid.NewGuid():N}");
+        using var services = CreateServices(connectionString);
+        using var scope = services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<FuseDbContext>().Database.Migrate();
+        return connectionString;
+    });
+
+    /// <summary>Services on one database that every migration has been applied to, shared by the tests of a run.</summary>
+    public static ServiceProvider CreateMigratedServices(string? encryptionKeyBase64 = null)
+        => CreateServices(Migrated.Value, encryptionKeyBase64);
+
     public static string ConnectionString(string database)
     {
         var server = Environment.GetEnvironmentVariable("FUSE_DATABASE_CONNECTION_STRING")
