@@ -7,7 +7,7 @@ using Npgsql;
 namespace Elveto.Fuse.Persistence.Tests;
 
 /// <summary>
-/// Points each test at its own database on the PostgreSQL server named by FUSE_DATABASE_CONNECTION_STRING.
+/// Points the tests at databases of their own on the PostgreSQL server named by FUSE_DATABASE_CONNECTION_STRING.
 /// </summary>
 internal static class FuseTestDatabase
 {

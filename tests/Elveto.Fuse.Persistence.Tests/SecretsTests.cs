@@ -22,7 +22,7 @@ public sealed class SecretsTests
             "wrong/scope", "wrong-name", ElvetoSecretStatus.Active, "v1", "local-v1", "policy-v1", default, default, null);
 
         var stored = await catalog.UpsertMetadataAsync(metadata);
-        await catalog.UpsertMetadataAsync(metadata with { CurrentVersion = "v2", Status = ElvetoSecretStatus.Disabled });
+        var updated = await catalog.UpsertMetadataAsync(metadata with { SecretUid = Uid("secret"), CurrentVersion = "v2", Status = ElvetoSecretStatus.Disabled });
         var resolved = await scope.ServiceProvider.GetRequiredService<IElvetoSecretsCatalog>().ResolveMetadataAsync(canonicalKey);
 
         Assert.Equal(
@@ -31,6 +31,7 @@ public sealed class SecretsTests
         Assert.NotEqual(default, stored.CreatedUtc);
         Assert.Equal((metadata.SecretUid, canonicalKey, tenantUid, "integrations/github"), (resolved!.SecretUid, resolved.ReferenceKey, resolved.TenantUid, resolved.ScopePath));
         Assert.Equal(("v2", ElvetoSecretStatus.Disabled), (resolved.CurrentVersion, resolved.Status));
+        Assert.Equal((metadata.SecretUid, stored.CreatedUtc), (updated.SecretUid, updated.CreatedUtc));
     }
 
     [Theory]

@@ -41,6 +41,7 @@ public sealed class EntityFrameworkElvetoSecretsCatalog(FuseDbContext db) : IWri
         }
         else
         {
+            normalized = normalized with { SecretUid = existing.SecretUid, CreatedUtc = existing.CreatedUtc };
             existing.SecretUid = normalized.SecretUid;
             existing.TenantUid = normalized.TenantUid;
             existing.EnvironmentCode = normalized.EnvironmentCode;
