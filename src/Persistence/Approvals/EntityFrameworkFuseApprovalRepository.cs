@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Elveto.Fuse.Domain.Approvals;
 using Elveto.Fuse.Modules.Approvals;
 using Microsoft.EntityFrameworkCore;
@@ -6,8 +7,8 @@ namespace Elveto.Fuse.Persistence.Approvals;
 
 public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalRepository
 {
-    private static readonly System.Text.Json.JsonSerializerOptions JsonOptions = new(System.Text.Json.JsonSerializerDefaults.Web);
-    private FuseDbContext _database;
+    private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
+    private readonly FuseDbContext _database;
 
     public EntityFrameworkFuseApprovalRepository(FuseDbContext database)
     {
@@ -683,7 +684,7 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
             UpdatedUtc = record.UpdatedUtc,
             ExpiresUtc = record.ExpiresUtc,
             CorrelationUid = record.CorrelationUid,
-            RequestedScopeJson = System.Text.Json.JsonSerializer.Serialize(record.RequestedScope, JsonOptions),
+            RequestedScopeJson = JsonSerializer.Serialize(record.RequestedScope, JsonOptions),
             MetadataJson = record.MetadataJson
         };
     }
@@ -1022,11 +1023,11 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
             ManifestUid = record.ManifestUid,
             AdapterKey = record.AdapterKey,
             ProviderFamily = record.ProviderFamily,
-            SupportedRequestKindsJson = System.Text.Json.JsonSerializer.Serialize(record.SupportedRequestKinds, JsonOptions),
-            SupportedDirectionsJson = System.Text.Json.JsonSerializer.Serialize(record.SupportedDirections, JsonOptions),
+            SupportedRequestKindsJson = JsonSerializer.Serialize(record.SupportedRequestKinds, JsonOptions),
+            SupportedDirectionsJson = JsonSerializer.Serialize(record.SupportedDirections, JsonOptions),
             AuthModel = record.AuthModel,
-            RequiredScopesJson = System.Text.Json.JsonSerializer.Serialize(record.RequiredScopes, JsonOptions),
-            SupportedStaleStateFieldsJson = System.Text.Json.JsonSerializer.Serialize(record.SupportedStaleStateFields, JsonOptions),
+            RequiredScopesJson = JsonSerializer.Serialize(record.RequiredScopes, JsonOptions),
+            SupportedStaleStateFieldsJson = JsonSerializer.Serialize(record.SupportedStaleStateFields, JsonOptions),
             IdempotencyStrategy = record.IdempotencyStrategy,
             WebhookSignatureStrategy = record.WebhookSignatureStrategy,
             SecretReferenceRequirements = record.SecretReferenceRequirements,
@@ -1098,8 +1099,8 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
             ExternalInstallationId = record.ExternalInstallationId,
             CredentialReferenceKey = record.CredentialReferenceKey,
             WebhookSecretReferenceKey = record.WebhookSecretReferenceKey,
-            EnabledRequestKindsJson = System.Text.Json.JsonSerializer.Serialize(record.EnabledRequestKinds, JsonOptions),
-            EnabledDirectionsJson = System.Text.Json.JsonSerializer.Serialize(record.EnabledDirections, JsonOptions),
+            EnabledRequestKindsJson = JsonSerializer.Serialize(record.EnabledRequestKinds, JsonOptions),
+            EnabledDirectionsJson = JsonSerializer.Serialize(record.EnabledDirections, JsonOptions),
             Status = record.Status,
             ApprovedBy = record.ApprovedBy,
             CreatedUtc = record.CreatedUtc,
@@ -1137,7 +1138,7 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
             ContractorPasswordEnabled = record.ContractorPasswordEnabled,
             BiometricUnlockRequiredForSavedSession = record.BiometricUnlockRequiredForSavedSession,
             SignOutExpiredCachedSessions = record.SignOutExpiredCachedSessions,
-            EnabledApprovalSurfacesJson = System.Text.Json.JsonSerializer.Serialize(record.EnabledApprovalSurfaces, JsonOptions),
+            EnabledApprovalSurfacesJson = JsonSerializer.Serialize(record.EnabledApprovalSurfaces, JsonOptions),
             WatchApprovalsEnabled = record.WatchApprovalsEnabled,
             WatchApprovalMode = record.WatchApprovalMode,
             Source = record.Source,
@@ -1152,7 +1153,7 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
         entity.ContractorPasswordEnabled = record.ContractorPasswordEnabled;
         entity.BiometricUnlockRequiredForSavedSession = record.BiometricUnlockRequiredForSavedSession;
         entity.SignOutExpiredCachedSessions = record.SignOutExpiredCachedSessions;
-        entity.EnabledApprovalSurfacesJson = System.Text.Json.JsonSerializer.Serialize(record.EnabledApprovalSurfaces, JsonOptions);
+        entity.EnabledApprovalSurfacesJson = JsonSerializer.Serialize(record.EnabledApprovalSurfaces, JsonOptions);
         entity.WatchApprovalsEnabled = record.WatchApprovalsEnabled;
         entity.WatchApprovalMode = record.WatchApprovalMode;
         entity.Source = record.Source;
@@ -1182,7 +1183,7 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
             return new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         }
 
-        return System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(json, JsonOptions)
+        return JsonSerializer.Deserialize<Dictionary<string, string>>(json, JsonOptions)
             ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     }
 
@@ -1193,7 +1194,7 @@ public sealed class EntityFrameworkFuseApprovalRepository : IFuseApprovalReposit
             return Array.Empty<string>();
         }
 
-        return System.Text.Json.JsonSerializer.Deserialize<string[]>(json, JsonOptions)?.Where(item => !string.IsNullOrWhiteSpace(item)).Select(item => item.Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToArray()
+        return JsonSerializer.Deserialize<string[]>(json, JsonOptions)?.Where(item => !string.IsNullOrWhiteSpace(item)).Select(item => item.Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToArray()
             ?? Array.Empty<string>();
     }
 }
