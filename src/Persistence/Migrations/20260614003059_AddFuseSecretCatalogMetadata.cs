@@ -2,12 +2,9 @@ using System;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-
 namespace Elveto.Fuse.Persistence.Migrations;
 
-
-
-public partial class AddFuseSecretCatalogMetadata: Migration
+public partial class AddFuseSecretCatalogMetadata : Migration
 {
     protected override void Up(MigrationBuilder migrationBuilder)
     {

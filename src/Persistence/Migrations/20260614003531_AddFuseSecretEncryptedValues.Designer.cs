@@ -10,8 +10,11 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 namespace Elveto.Fuse.Persistence.Migrations
 {
+    [DbContext(typeof(FuseDbContext))]
+    [Migration("20260614003531_AddFuseSecretEncryptedValues")]
     partial class AddFuseSecretEncryptedValues
     {
+        /// <inheritdoc />
         protected override void BuildTargetModel(ModelBuilder modelBuilder)
         {
 #pragma warning disable 612, 618

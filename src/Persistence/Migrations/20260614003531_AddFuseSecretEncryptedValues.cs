@@ -3,8 +3,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Elveto.Fuse.Persistence.Migrations
 {
-    [global::Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(FuseDbContext))]
-    [global::Microsoft.EntityFrameworkCore.Migrations.Migration("20260614003531_AddFuseSecretEncryptedValues")]
+    /// <inheritdoc />
     public partial class AddFuseSecretEncryptedValues : Migration
     {
         /// <inheritdoc />
