@@ -1,4 +1,4 @@
-// The library's one short example: a console program that does a host's part and no more.
+// A console host for the library: it configures, migrates and calls the registered interfaces as a host does.
 using Elveto.Fuse.Domain.Approvals;
 using Elveto.Fuse.Domain.Secrets;
 using Elveto.Fuse.Modules.Approvals;
