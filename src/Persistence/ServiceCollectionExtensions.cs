@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-
 using Npgsql.EntityFrameworkCore.PostgreSQL.Infrastructure;
 
 namespace Elveto.Fuse.Persistence;
